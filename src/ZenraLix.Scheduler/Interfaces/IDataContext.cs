@@ -1,0 +1,6 @@
+using ZenraLix.Scheduler.Helpers;
+using ZenraLix.Scheduler.Resolvers;
+
+namespace ZenraLix.Scheduler.Interfaces
+{
+}

@@ -1,0 +1,7 @@
+namespace ZenraLix.Scheduler.Interfaces
+{
+    public interface IExpressionBuilder
+    {
+        string BuildExpression();
+    }
+}

@@ -1,0 +1,247 @@
+using System;
+using ZenraLix.Scheduler.Entities;
+using ZenraLix.Scheduler.Interfaces;
+using ZenraLix.Scheduler.Repository;
+using Quartz;
+using Quartz.Impl;
+using System.Collections.Generic;
+using System.Configuration;
+using Quartz.Collection;
+using Quartz.Impl.Matchers;
+using ZenraLix.Scheduler.Resolvers;
+using ZenraLix.Scheduler.Helpers;
+using System.Transactions;
+
+namespace ZenraLix.Scheduler.Wrapper
+{
+    public class CaldeVoQuartzScheduler : ISchedulerWrapper
+    {
+        private IScheduler sched;
+        private IJobDetail job;
+        private ISet<ITrigger> triggerList = new HashSet<ITrigger>();
+        private IJobRepository repository;
+
+        public CaldeVoQuartzScheduler()
+        {
+            repository = new JobsRepository();
+        }
+
+        public void CreateJob(RuleResolver scheduleProc, int userId)
+        {
+            ISchedulerFactory schedFact = new StdSchedulerFactory();
+
+            // get a scheduler
+
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+
+            if (sched == null) sched = schedFact.GetScheduler();
+
+            var triggerId = repository.GetUniqueTriggerId();
+
+            var trigger = scheduleProc.ProcessRule(repository, triggerId);
+
+            if (job == null)
+            {
+                job = JobBuilder.Create( scheduleProc.Criteria.JobType)
+                                .WithIdentity(scheduleProc.Criteria.JobName, scheduleProc.Criteria.GroupName)
+                                .Build();
+            }
+
+            triggerList.Add(trigger);
+
+            var isRecurring = new StringKeyValueCollection();
+
+            isRecurring.Add("IsRecurring", scheduleProc.Criteria.SchedulingRule.Schedule.IsRecurring);
+
+            var reservationId = scheduleProc.Parameters.GetInt("ReservationId");
+
+            var referenceTypeId = scheduleProc.Parameters.GetInt("ReferenceTypeId");
+
+            var map = new ClientJobTriggerMap()
+            {
+                ClientId = scheduleProc.Criteria.SchedulingRule.ClientId,
+                PropertyId = scheduleProc.Criteria.SchedulingRule.PropertyId,
+                RuleId = scheduleProc.Criteria.SchedulingRule.RuleId,
+                JobName = scheduleProc.Criteria.JobName,
+                JobGroup = scheduleProc.Criteria.GroupName,
+                TriggerId = triggerId,                
+                TriggerName = scheduleProc.Criteria.Name,
+                TriggerGroup = scheduleProc.Criteria.TriggerGroupName,
+                IsCancelled = false,
+                ScheduleId = scheduleProc.Criteria.SchedulingRule.Schedule.ScheduleId,
+                UserId = userId,
+                ReferenceId = reservationId,
+                QueryParams = isRecurring,
+                ReferenceTypeId = referenceTypeId
+            };
+
+            repository.AddClientJobTriggerMap(map);
+
+        }
+
+        public void AddTrigger(RuleResolver scheduleProc, int userId)
+        {
+            ISchedulerFactory schedFact = new StdSchedulerFactory();
+
+            // get a scheduler
+
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+
+            if (sched == null) sched = schedFact.GetScheduler();
+
+            var triggerId = repository.GetUniqueTriggerId();
+
+            var trigger = scheduleProc.ProcessRule(repository, triggerId);
+
+            if( job == null)
+                job = sched.GetJobDetail(new JobKey(scheduleProc.Criteria.JobName, scheduleProc.Criteria.GroupName));
+
+            triggerList.Add(trigger);
+
+            var isRecurring = new StringKeyValueCollection();
+
+            isRecurring.Add("IsRecurring", scheduleProc.Criteria.SchedulingRule.Schedule.IsRecurring);
+
+            var reservationId = scheduleProc.Parameters.GetInt("ReservationId");
+
+            var referenceTypeId = scheduleProc.Parameters.GetInt("ReferenceTypeId");
+
+            var map = new ClientJobTriggerMap()
+            {
+                ClientId = scheduleProc.Criteria.SchedulingRule.ClientId,
+                PropertyId = scheduleProc.Criteria.SchedulingRule.PropertyId,
+                RuleId = scheduleProc.Criteria.SchedulingRule.RuleId,
+                ScheduleId = scheduleProc.Criteria.SchedulingRule.Schedule.ScheduleId,
+                JobName = scheduleProc.Criteria.JobName,
+                JobGroup = scheduleProc.Criteria.GroupName,
+                TriggerId = triggerId,
+                TriggerName = scheduleProc.Criteria.Name,
+                TriggerGroup = scheduleProc.Criteria.TriggerGroupName,
+                IsCancelled = false,
+                UserId = userId,
+                ReferenceId = reservationId,
+                QueryParams = isRecurring,
+                ReferenceTypeId = referenceTypeId
+            };
+
+            repository.AddClientJobTriggerMap(map);
+        }
+
+        public void RemoveTrigger( int triggerId, string triggerName, string groupName, int userId)
+        {
+            ISchedulerFactory schedFact = new StdSchedulerFactory();
+
+            // get a scheduler
+
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+
+            if (sched == null) sched = schedFact.GetScheduler();
+
+            var trigKey = new TriggerKey( triggerName, groupName );
+
+            sched.UnscheduleJob( trigKey );
+
+            repository.RemoveTrigger(triggerId, userId);
+        }
+
+        public void Start()
+        {
+            ISchedulerFactory schedFact = new StdSchedulerFactory();
+
+            // get a scheduler
+
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+
+            if (sched == null) sched = schedFact.GetScheduler();
+
+            IJobListener jobListener = new MasterJobListener();
+
+            IMatcher<JobKey> targetJobKey = KeyMatcher<JobKey>.KeyEquals(new JobKey(ConfigurationManager.AppSettings["MasterJobName"], ConfigurationManager.AppSettings["JobGroupName"]));
+
+            sched.ListenerManager.AddJobListener( jobListener, targetJobKey );
+
+            sched.Start();
+        }
+
+        public void Shutdown()
+        {
+            ISchedulerFactory schedFact = new StdSchedulerFactory();
+
+            // get a scheduler
+
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+
+            if (sched == null) sched = schedFact.GetScheduler();
+
+            sched.Shutdown(true);
+        }
+
+        public void Commit()
+        {
+            ISchedulerFactory schedFact = new StdSchedulerFactory();
+
+            // get a scheduler
+
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+
+            if (sched == null) sched = schedFact.GetScheduler();
+
+
+            IDictionary<IJobDetail, ISet<ITrigger>> dic = new Dictionary<IJobDetail, ISet<ITrigger>>();
+
+            dic.Add(job, triggerList);
+
+            repository.Commit();
+
+            sched.ScheduleJobs(dic, true);
+
+        }
+
+
+
+        public StringKeyValueCollection GetTriggerJobData(string triggerName, string groupName)
+        {
+            ISchedulerFactory schedFact = new StdSchedulerFactory();
+
+            // get a scheduler
+
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+
+            if (sched == null) sched = schedFact.GetScheduler();
+
+            var triggerKey = new TriggerKey(triggerName, groupName);
+
+            var trigger = sched.GetTrigger( triggerKey );
+
+            var data = new StringKeyValueCollection();
+
+            if (trigger != null)
+            {
+                foreach (var item in trigger.JobDataMap)
+                    data.Add(item.Key, item.Value);
+            }
+
+            return data;
+        }
+
+        public DateTime GetTriggerFireTime( string triggerName, string groupName)
+        {
+            ISchedulerFactory schedFact = new StdSchedulerFactory();
+
+            // get a scheduler
+
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+
+            if (sched == null) sched = schedFact.GetScheduler();
+
+            var triggerKey = new TriggerKey(triggerName, groupName);
+
+            var trigger = sched.GetTrigger(triggerKey);
+
+            if (trigger == null)
+                return DateTime.MinValue;
+
+            return TimeZone.CurrentTimeZone.ToLocalTime( trigger.GetNextFireTimeUtc().Value.DateTime );
+        }
+    }
+}

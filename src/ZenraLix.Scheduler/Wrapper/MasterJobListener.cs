@@ -1,0 +1,75 @@
+using Quartz;
+using System;
+using ZenraLix.Scheduler.Interfaces;
+using ZenraLix.Scheduler.Repository;
+using ZenraLix.Scheduler.Entities;
+using System.Configuration;
+
+namespace ZenraLix.Scheduler.Wrapper
+{
+    public class MasterJobListener : IJobListener
+    {
+        IJobRepository repository = new JobsRepository();
+
+        public void JobExecutionVetoed(IJobExecutionContext context)
+        {
+        }
+
+        public void JobToBeExecuted(IJobExecutionContext context)
+        {
+            try
+            {
+                repository.CreateTriggerExecutionHistory(InstantiateTrigger(context, "Started", null));
+            }
+            catch( Exception ex)
+            {
+                repository.CreateTriggerExecutionHistory( InstantiateTrigger(context, "Error", ex ));
+            }        
+        }
+
+        public void JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException)
+        {
+            if (jobException != null)
+            {
+                repository.CreateTriggerExecutionHistory(InstantiateTrigger(context, ActionStatus.Error.ToString(), jobException));
+            }
+            else
+            {                
+                repository.CreateTriggerExecutionHistory(InstantiateTrigger(context, ActionStatus.Completed.ToString(), null));
+            }
+            
+        }
+
+        public string Name
+        {
+            get { return ConfigurationManager.AppSettings["MasterJobName"]; }
+        }
+
+        private TriggerExecutionHistory InstantiateTrigger(IJobExecutionContext context, string status, Exception ex)
+        {
+            var history = new TriggerExecutionHistory();
+
+            history.PropertyId = context.MergedJobDataMap.GetInt("PropertyId");
+
+            history.ClientId = context.MergedJobDataMap.GetInt("ClientId");
+
+            history.UserId = context.MergedJobDataMap.GetInt("UserId");
+
+            history.TriggerId = context.MergedJobDataMap.GetInt("TriggerId");
+
+            history.TriggerName = context.Trigger.Key.Name;
+
+            history.Status = status;
+
+            if (ex != null)
+                history.ErrorDesc = ex.Message + Environment.NewLine + ex.StackTrace;
+
+            history.Instance = context.FireInstanceId;
+            
+            if( context.NextFireTimeUtc.HasValue )
+                history.NextFireTimeUtc = context.NextFireTimeUtc.Value.DateTime;
+
+            return history;
+        }
+    }
+}
