@@ -6,7 +6,6 @@ using Quartz;
 using Quartz.Impl;
 using System.Collections.Generic;
 using System.Configuration;
-using Quartz.Collection;
 using Quartz.Impl.Matchers;
 using ZenraLix.Scheduler.Resolvers;
 using ZenraLix.Scheduler.Helpers;
@@ -18,7 +17,7 @@ namespace ZenraLix.Scheduler.Wrapper
     {
         private IScheduler sched;
         private IJobDetail job;
-        private ISet<ITrigger> triggerList = new HashSet<ITrigger>();
+        private HashSet<ITrigger> triggerList = new HashSet<ITrigger>();
         private IJobRepository repository;
 
         public CaldeVoQuartzScheduler()
@@ -32,9 +31,9 @@ namespace ZenraLix.Scheduler.Wrapper
 
             // get a scheduler
 
-            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]).GetAwaiter().GetResult();
 
-            if (sched == null) sched = schedFact.GetScheduler();
+            if (sched == null) sched = schedFact.GetScheduler().GetAwaiter().GetResult();
 
             var triggerId = repository.GetUniqueTriggerId();
 
@@ -85,16 +84,16 @@ namespace ZenraLix.Scheduler.Wrapper
 
             // get a scheduler
 
-            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]).GetAwaiter().GetResult();
 
-            if (sched == null) sched = schedFact.GetScheduler();
+            if (sched == null) sched = schedFact.GetScheduler().GetAwaiter().GetResult();
 
             var triggerId = repository.GetUniqueTriggerId();
 
             var trigger = scheduleProc.ProcessRule(repository, triggerId);
 
             if( job == null)
-                job = sched.GetJobDetail(new JobKey(scheduleProc.Criteria.JobName, scheduleProc.Criteria.GroupName));
+                job = sched.GetJobDetail(new JobKey(scheduleProc.Criteria.JobName, scheduleProc.Criteria.GroupName)).GetAwaiter().GetResult();
 
             triggerList.Add(trigger);
 
@@ -133,13 +132,13 @@ namespace ZenraLix.Scheduler.Wrapper
 
             // get a scheduler
 
-            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]).GetAwaiter().GetResult();
 
-            if (sched == null) sched = schedFact.GetScheduler();
+            if (sched == null) sched = schedFact.GetScheduler().GetAwaiter().GetResult();
 
             var trigKey = new TriggerKey( triggerName, groupName );
 
-            sched.UnscheduleJob( trigKey );
+            sched.UnscheduleJob( trigKey ).GetAwaiter().GetResult();
 
             repository.RemoveTrigger(triggerId, userId);
         }
@@ -150,9 +149,9 @@ namespace ZenraLix.Scheduler.Wrapper
 
             // get a scheduler
 
-            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]).GetAwaiter().GetResult();
 
-            if (sched == null) sched = schedFact.GetScheduler();
+            if (sched == null) sched = schedFact.GetScheduler().GetAwaiter().GetResult();
 
             IJobListener jobListener = new MasterJobListener();
 
@@ -160,7 +159,7 @@ namespace ZenraLix.Scheduler.Wrapper
 
             sched.ListenerManager.AddJobListener( jobListener, targetJobKey );
 
-            sched.Start();
+            sched.Start().GetAwaiter().GetResult();
         }
 
         public void Shutdown()
@@ -169,11 +168,11 @@ namespace ZenraLix.Scheduler.Wrapper
 
             // get a scheduler
 
-            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]).GetAwaiter().GetResult();
 
-            if (sched == null) sched = schedFact.GetScheduler();
+            if (sched == null) sched = schedFact.GetScheduler().GetAwaiter().GetResult();
 
-            sched.Shutdown(true);
+            sched.Shutdown(true).GetAwaiter().GetResult();
         }
 
         public void Commit()
@@ -182,18 +181,18 @@ namespace ZenraLix.Scheduler.Wrapper
 
             // get a scheduler
 
-            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]).GetAwaiter().GetResult();
 
-            if (sched == null) sched = schedFact.GetScheduler();
+            if (sched == null) sched = schedFact.GetScheduler().GetAwaiter().GetResult();
 
 
-            IDictionary<IJobDetail, ISet<ITrigger>> dic = new Dictionary<IJobDetail, ISet<ITrigger>>();
+            var dic = new Dictionary<IJobDetail, IReadOnlyCollection<ITrigger>>();
 
             dic.Add(job, triggerList);
 
             repository.Commit();
 
-            sched.ScheduleJobs(dic, true);
+            sched.ScheduleJobs(dic, true).GetAwaiter().GetResult();
 
         }
 
@@ -205,13 +204,13 @@ namespace ZenraLix.Scheduler.Wrapper
 
             // get a scheduler
 
-            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]).GetAwaiter().GetResult();
 
-            if (sched == null) sched = schedFact.GetScheduler();
+            if (sched == null) sched = schedFact.GetScheduler().GetAwaiter().GetResult();
 
             var triggerKey = new TriggerKey(triggerName, groupName);
 
-            var trigger = sched.GetTrigger( triggerKey );
+            var trigger = sched.GetTrigger( triggerKey ).GetAwaiter().GetResult();
 
             var data = new StringKeyValueCollection();
 
@@ -230,13 +229,13 @@ namespace ZenraLix.Scheduler.Wrapper
 
             // get a scheduler
 
-            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]);
+            sched = schedFact.GetScheduler(ConfigurationManager.AppSettings["InstanceName"]).GetAwaiter().GetResult();
 
-            if (sched == null) sched = schedFact.GetScheduler();
+            if (sched == null) sched = schedFact.GetScheduler().GetAwaiter().GetResult();
 
             var triggerKey = new TriggerKey(triggerName, groupName);
 
-            var trigger = sched.GetTrigger(triggerKey);
+            var trigger = sched.GetTrigger(triggerKey).GetAwaiter().GetResult();
 
             if (trigger == null)
                 return DateTime.MinValue;

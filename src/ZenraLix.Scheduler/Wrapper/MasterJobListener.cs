@@ -4,6 +4,8 @@ using ZenraLix.Scheduler.Interfaces;
 using ZenraLix.Scheduler.Repository;
 using ZenraLix.Scheduler.Entities;
 using System.Configuration;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace ZenraLix.Scheduler.Wrapper
 {
@@ -11,11 +13,11 @@ namespace ZenraLix.Scheduler.Wrapper
     {
         IJobRepository repository = new JobsRepository();
 
-        public void JobExecutionVetoed(IJobExecutionContext context)
+        public async Task JobExecutionVetoed(IJobExecutionContext context, CancellationToken cancellationToken = default)
         {
         }
 
-        public void JobToBeExecuted(IJobExecutionContext context)
+        public async Task JobToBeExecuted(IJobExecutionContext context, CancellationToken cancellationToken = default)
         {
             try
             {
@@ -27,7 +29,7 @@ namespace ZenraLix.Scheduler.Wrapper
             }        
         }
 
-        public void JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException)
+        public async Task JobWasExecuted(IJobExecutionContext context, JobExecutionException jobException, CancellationToken cancellationToken = default)
         {
             if (jobException != null)
             {
