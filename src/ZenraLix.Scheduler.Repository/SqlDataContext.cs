@@ -928,7 +928,7 @@ namespace ZenraLix.Scheduler.Repository
 			result.DayOfWeek.OnSunday = reader["DaySunday"] != DBNull.Value && Convert.ToBoolean(reader["DaySunday"]);
 
 			result.DayOfMonth = new ScheduleDayOfMonth();
-            result.DayOfWeek.DayOfWeekId = reader["DayOfMonthId"] == DBNull.Value ? (int?)null : (int?)reader["DayOfMonthId"];
+            result.DayOfMonth.DayOfMonthId = reader["DayOfMonthId"] == DBNull.Value ? 0 : (int)reader["DayOfMonthId"];
 			result.DayOfMonth.OnDay1 = reader["Day1"] != DBNull.Value && Convert.ToBoolean(reader["Day1"]);
 			result.DayOfMonth.OnDay2 = reader["Day2"] != DBNull.Value && Convert.ToBoolean(reader["Day2"]);
 			result.DayOfMonth.OnDay3 = reader["Day3"] != DBNull.Value && Convert.ToBoolean(reader["Day3"]);
