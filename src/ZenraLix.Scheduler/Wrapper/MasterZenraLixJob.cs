@@ -25,7 +25,7 @@ namespace ZenraLix.Scheduler.Wrapper
             
             data.Add( "TriggerName", context.Trigger.Key.Name);
 
-            var executeThis = Assembly.LoadFrom(ConfigurationManager.AppSettings["ActionAssembly"]).GetType(actionType);
+            var executeThis = Assembly.LoadFrom(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings["ActionAssembly"])).GetType(actionType);
 
             var instance = Activator.CreateInstance(executeThis) as IAction;
 
