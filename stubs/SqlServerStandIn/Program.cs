@@ -81,15 +81,16 @@ class Session(TcpClient client, NpgsqlDataSource dataSource)
     async Task WriteMessageAsync(byte[] message)
     {
         byte packetId = 1;
-        for (int offset = 0; offset < message.Length || offset == 0; offset += packetSize - 8, packetId++)
+        var offset = 0;
+        do
         {
             var length = Math.Min(packetSize - 8, message.Length - offset);
-            var last = offset + length >= message.Length;
-            byte[] header = [TabularResult, (byte)(last ? 1 : 0), (byte)((length + 8) >> 8), (byte)(length + 8), 0, 0, packetId, 0];
+            var last = offset + length == message.Length;
+            byte[] header = [TabularResult, (byte)(last ? 1 : 0), (byte)((length + 8) >> 8), (byte)(length + 8), 0, 0, packetId++, 0];
             await stream.WriteAsync(header);
             await stream.WriteAsync(message.AsMemory(offset, length));
-            if (last) break;
-        }
+            offset += length;
+        } while (offset < message.Length);
     }
 
     /// <summary>Options VERSION, ENCRYPTION (not supported), INSTOPT and MARS, then their data.</summary>
