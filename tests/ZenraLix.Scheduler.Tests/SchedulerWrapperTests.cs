@@ -90,6 +90,13 @@ namespace ZenraLix.Scheduler.Tests
             Assert.NotEqual(DateTime.MinValue, scheduler.GetTriggerFireTime("first-" + clientId, "Reservations"));
             Assert.NotEqual(DateTime.MinValue, scheduler.GetTriggerFireTime("second-" + clientId, "Reservations"));
             Assert.Single(factory.GetRuleOperation().GetClientJobTriggerMap(clientId, PropertyId, second.Criteria.SchedulingRule.Schedule.ScheduleId, 612));
+
+            // the next batch's Commit schedules that batch alone: a trigger removed since stays gone
+            scheduler.RemoveTrigger(second.Criteria.TriggerId, "second-" + clientId, "Reservations", UserId);
+            scheduler.AddTrigger(Resolver("third-" + clientId, 613), UserId);
+            scheduler.Commit();
+            Assert.Equal(DateTime.MinValue, scheduler.GetTriggerFireTime("second-" + clientId, "Reservations"));
+            Assert.NotEqual(DateTime.MinValue, scheduler.GetTriggerFireTime("third-" + clientId, "Reservations"));
         }
 
         [Fact]

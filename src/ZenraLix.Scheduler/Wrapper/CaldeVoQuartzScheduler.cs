@@ -194,6 +194,8 @@ namespace ZenraLix.Scheduler.Wrapper
 
             sched.ScheduleJobs(dic, true).GetAwaiter().GetResult();
 
+            triggerList.Clear();
+
         }
 
 
