@@ -26,7 +26,7 @@ namespace ZenraLix.Scheduler.Repository
 				var clientId = rule.ClientId;
 			    var propId = rule.PropertyId;
 			    var ruleType = rule.RuleType.RuleTypeName;
-			    var schedulerId = rule.Schedule.ScheduleId;
+			    var scheduleId = rule.Schedule.ScheduleId;
                 
 				var result = new SchedulingRule();
 				using (var conn = new SqlConnection(ConnectionString))
@@ -40,11 +40,11 @@ namespace ZenraLix.Scheduler.Repository
 					clientIdParm.Direction = ParameterDirection.Input;
 					clientIdParm.Value = clientId;
 					
-					SqlParameter propId1Parm = new SqlParameter();
-					propId1Parm.ParameterName = "@PropertyId";
-					propId1Parm.SqlDbType = SqlDbType.Int;
-					propId1Parm.Direction = ParameterDirection.Input;
-					propId1Parm.Value = propId;
+					SqlParameter propIdParm = new SqlParameter();
+					propIdParm.ParameterName = "@PropertyId";
+					propIdParm.SqlDbType = SqlDbType.Int;
+					propIdParm.Direction = ParameterDirection.Input;
+					propIdParm.Value = propId;
 
 					SqlParameter ruleTypeParm = new SqlParameter();
 					ruleTypeParm.ParameterName = "@RuleTypeName";
@@ -56,10 +56,10 @@ namespace ZenraLix.Scheduler.Repository
 					scheduleIdParm.ParameterName = "@ScheduleId";
 					scheduleIdParm.SqlDbType = SqlDbType.Int;
 					scheduleIdParm.Direction = ParameterDirection.Input;
-					scheduleIdParm.Value = schedulerId;
+					scheduleIdParm.Value = scheduleId;
 					
 					cmd.Parameters.Add(clientIdParm);
-					cmd.Parameters.Add(propId1Parm);
+					cmd.Parameters.Add(propIdParm);
 					cmd.Parameters.Add(ruleTypeParm);
 					cmd.Parameters.Add(scheduleIdParm);
 
@@ -106,11 +106,11 @@ namespace ZenraLix.Scheduler.Repository
 			        clientIdParm.Direction = ParameterDirection.Input;
 			        clientIdParm.Value = 0;
 
-			        SqlParameter propId1Parm = new SqlParameter();
-			        propId1Parm.ParameterName = "@PropertyId";
-			        propId1Parm.SqlDbType = SqlDbType.Int;
-			        propId1Parm.Direction = ParameterDirection.Input;
-			        propId1Parm.Value = 0;
+			        SqlParameter propIdParm = new SqlParameter();
+			        propIdParm.ParameterName = "@PropertyId";
+			        propIdParm.SqlDbType = SqlDbType.Int;
+			        propIdParm.Direction = ParameterDirection.Input;
+			        propIdParm.Value = 0;
 
 			        SqlParameter ruleTypeParm = new SqlParameter();
 			        ruleTypeParm.ParameterName = "@RuleTypeName";
@@ -120,7 +120,7 @@ namespace ZenraLix.Scheduler.Repository
 
 
 			        cmd.Parameters.Add(clientIdParm);
-			        cmd.Parameters.Add(propId1Parm);
+			        cmd.Parameters.Add(propIdParm);
 			        cmd.Parameters.Add(ruleTypeParm);
 
 			        conn.Open();
@@ -161,11 +161,11 @@ namespace ZenraLix.Scheduler.Repository
 	                clientIdParm.Direction = ParameterDirection.Input;
 	                clientIdParm.Value = map.ClientId;
 
-	                SqlParameter propId1Parm = new SqlParameter();
-	                propId1Parm.ParameterName = "@PropertyId";
-	                propId1Parm.SqlDbType = SqlDbType.Int;
-	                propId1Parm.Direction = ParameterDirection.Input;
-	                propId1Parm.Value = map.PropertyId;
+	                SqlParameter propIdParm = new SqlParameter();
+	                propIdParm.ParameterName = "@PropertyId";
+	                propIdParm.SqlDbType = SqlDbType.Int;
+	                propIdParm.Direction = ParameterDirection.Input;
+	                propIdParm.Value = map.PropertyId;
 
 
 	                SqlParameter scheduleIdParm = new SqlParameter();
@@ -181,7 +181,7 @@ namespace ZenraLix.Scheduler.Repository
 	                referenceIdParm.Value = map.ReferenceId;
 
 	                cmd.Parameters.Add(clientIdParm);
-	                cmd.Parameters.Add(propId1Parm);
+	                cmd.Parameters.Add(propIdParm);
 	                cmd.Parameters.Add(scheduleIdParm);
 	                cmd.Parameters.Add(referenceIdParm);
 
@@ -228,17 +228,17 @@ namespace ZenraLix.Scheduler.Repository
                    clientIdParm.Direction = ParameterDirection.Input;
                    clientIdParm.Value = rule.ClientId;
 
-                   SqlParameter propId1Parm = new SqlParameter();
-                   propId1Parm.ParameterName = "@PropertyId";
-                   propId1Parm.SqlDbType = SqlDbType.Int;
-                   propId1Parm.Direction = ParameterDirection.Input;
-                   propId1Parm.Value = rule.PropertyId;
+                   SqlParameter propIdParm = new SqlParameter();
+                   propIdParm.ParameterName = "@PropertyId";
+                   propIdParm.SqlDbType = SqlDbType.Int;
+                   propIdParm.Direction = ParameterDirection.Input;
+                   propIdParm.Value = rule.PropertyId;
 
-                   SqlParameter ruleTypeParm = new SqlParameter();
-                   ruleTypeParm.ParameterName = "@ScheduleId";
-                   ruleTypeParm.SqlDbType = SqlDbType.Int;
-                   ruleTypeParm.Direction = ParameterDirection.Input;
-                   ruleTypeParm.Value = 0;
+                   SqlParameter scheduleIdParm = new SqlParameter();
+                   scheduleIdParm.ParameterName = "@ScheduleId";
+                   scheduleIdParm.SqlDbType = SqlDbType.Int;
+                   scheduleIdParm.Direction = ParameterDirection.Input;
+                   scheduleIdParm.Value = 0;
 
                    if (String.IsNullOrEmpty(rule.QueryParams.GetString("RuleType")))
                    {
@@ -252,8 +252,8 @@ namespace ZenraLix.Scheduler.Repository
                    ruleTypeNameParm.Value = rule.QueryParams.GetString("RuleType");
 
                    cmd.Parameters.Add(clientIdParm);
-                   cmd.Parameters.Add(propId1Parm);
-                   cmd.Parameters.Add(ruleTypeParm);
+                   cmd.Parameters.Add(propIdParm);
+                   cmd.Parameters.Add(scheduleIdParm);
                    cmd.Parameters.Add(ruleTypeNameParm);
 
                    conn.Open();
@@ -357,11 +357,11 @@ namespace ZenraLix.Scheduler.Repository
                     triggerNameParm.Direction = ParameterDirection.Input;
                     triggerNameParm.Value = map.TriggerName;
 
-                    SqlParameter jobgroupParm = new SqlParameter();
-                    jobgroupParm.ParameterName = "@JobGroup";
-                    jobgroupParm.SqlDbType = SqlDbType.VarChar;
-                    jobgroupParm.Direction = ParameterDirection.Input;
-                    jobgroupParm.Value = map.JobGroup;
+                    SqlParameter jobGroupParm = new SqlParameter();
+                    jobGroupParm.ParameterName = "@JobGroup";
+                    jobGroupParm.SqlDbType = SqlDbType.VarChar;
+                    jobGroupParm.Direction = ParameterDirection.Input;
+                    jobGroupParm.Value = map.JobGroup;
 
                     SqlParameter triggerGroupParm = new SqlParameter();
                     triggerGroupParm.ParameterName = "@TriggerGroup";
@@ -393,11 +393,11 @@ namespace ZenraLix.Scheduler.Repository
                     referenceTypeParm.Direction = ParameterDirection.Input;
                     referenceTypeParm.Value = map.ReferenceTypeId;
 
-                    SqlParameter referencIdParm = new SqlParameter();
-                    referencIdParm.ParameterName = "@referenceID";
-                    referencIdParm.SqlDbType = SqlDbType.Int;
-                    referencIdParm.Direction = ParameterDirection.Input;
-                    referencIdParm.Value = map.ReferenceId;
+                    SqlParameter referenceIdParm = new SqlParameter();
+                    referenceIdParm.ParameterName = "@referenceID";
+                    referenceIdParm.SqlDbType = SqlDbType.Int;
+                    referenceIdParm.Direction = ParameterDirection.Input;
+                    referenceIdParm.Value = map.ReferenceId;
 
                     SqlParameter triggerIdParam = new SqlParameter();
                     triggerIdParam.ParameterName = "@TriggerID";
@@ -416,13 +416,13 @@ namespace ZenraLix.Scheduler.Repository
                     cmd.Parameters.Add(scheduleIdParm);
                     cmd.Parameters.Add(jobNameParm);
                     cmd.Parameters.Add(triggerNameParm);
-                    cmd.Parameters.Add(jobgroupParm);
+                    cmd.Parameters.Add(jobGroupParm);
                     cmd.Parameters.Add(triggerGroupParm);
                     cmd.Parameters.Add(isCancelledParam);
                     cmd.Parameters.Add(recurringParam);
                     cmd.Parameters.Add(userIdParam);
                     cmd.Parameters.Add(triggerIdParam);
-                    cmd.Parameters.Add(referencIdParm);
+                    cmd.Parameters.Add(referenceIdParm);
                     cmd.Parameters.Add(referenceTypeParm);
                     cmd.Parameters.Add(retIdParm);
 
@@ -652,11 +652,11 @@ namespace ZenraLix.Scheduler.Repository
                     recurringId.Direction = ParameterDirection.Input;
                     recurringId.Value = template.IsRecurring;
 
-                    SqlParameter contactId = new SqlParameter();
-                    contactId.ParameterName = "@UserId";
-                    contactId.SqlDbType = SqlDbType.Int;
-                    contactId.Direction = ParameterDirection.Input;
-                    contactId.Value = template.UserId;
+                    SqlParameter userIdParm = new SqlParameter();
+                    userIdParm.ParameterName = "@UserId";
+                    userIdParm.SqlDbType = SqlDbType.Int;
+                    userIdParm.Direction = ParameterDirection.Input;
+                    userIdParm.Value = template.UserId;
 
                     SqlParameter dayOfWeekXml = new SqlParameter();
                     dayOfWeekXml.ParameterName = "@DayOfWeekXml";
@@ -670,11 +670,11 @@ namespace ZenraLix.Scheduler.Repository
                     dayOfMonthXml.Direction = ParameterDirection.Input;
                     dayOfMonthXml.Value = template.DayOfMonthXml;
 
-                    SqlParameter decisionTypeXml = new SqlParameter();
-                    decisionTypeXml.ParameterName = "@DecisionCriteria ";
-                    decisionTypeXml.SqlDbType = SqlDbType.NVarChar;
-                    decisionTypeXml.Direction = ParameterDirection.Input;
-                    decisionTypeXml.Value = template.DecisionCriteria;
+                    SqlParameter decisionCriteriaParm = new SqlParameter();
+                    decisionCriteriaParm.ParameterName = "@DecisionCriteria ";
+                    decisionCriteriaParm.SqlDbType = SqlDbType.NVarChar;
+                    decisionCriteriaParm.Direction = ParameterDirection.Input;
+                    decisionCriteriaParm.Value = template.DecisionCriteria;
 
                     SqlParameter activeParm = new SqlParameter();
                     activeParm.ParameterName = "@Active";
@@ -705,8 +705,8 @@ namespace ZenraLix.Scheduler.Repository
                     cmd.Parameters.Add(recurringId);
                     cmd.Parameters.Add(dayOfWeekXml);
                     cmd.Parameters.Add(dayOfMonthXml);
-                    cmd.Parameters.Add(contactId);
-                    cmd.Parameters.Add(decisionTypeXml);
+                    cmd.Parameters.Add(userIdParm);
+                    cmd.Parameters.Add(decisionCriteriaParm);
                     cmd.Parameters.Add(activeParm);
                     cmd.Parameters.Add(docId);
                     cmd.Parameters.Add(retIdParm);

@@ -48,9 +48,9 @@ namespace ZenraLix.Scheduler.Wrapper
 
             triggerList.Add(trigger);
 
-            var isRecurring = new StringKeyValueCollection();
+            var queryParams = new StringKeyValueCollection();
 
-            isRecurring.Add("IsRecurring", scheduleProc.Criteria.SchedulingRule.Schedule.IsRecurring);
+            queryParams.Add("IsRecurring", scheduleProc.Criteria.SchedulingRule.Schedule.IsRecurring);
 
             var reservationId = scheduleProc.Parameters.GetInt("ReservationId");
 
@@ -70,7 +70,7 @@ namespace ZenraLix.Scheduler.Wrapper
                 ScheduleId = scheduleProc.Criteria.SchedulingRule.Schedule.ScheduleId,
                 UserId = userId,
                 ReferenceId = reservationId,
-                QueryParams = isRecurring,
+                QueryParams = queryParams,
                 ReferenceTypeId = referenceTypeId
             };
 
@@ -97,9 +97,9 @@ namespace ZenraLix.Scheduler.Wrapper
 
             triggerList.Add(trigger);
 
-            var isRecurring = new StringKeyValueCollection();
+            var queryParams = new StringKeyValueCollection();
 
-            isRecurring.Add("IsRecurring", scheduleProc.Criteria.SchedulingRule.Schedule.IsRecurring);
+            queryParams.Add("IsRecurring", scheduleProc.Criteria.SchedulingRule.Schedule.IsRecurring);
 
             var reservationId = scheduleProc.Parameters.GetInt("ReservationId");
 
@@ -119,7 +119,7 @@ namespace ZenraLix.Scheduler.Wrapper
                 IsCancelled = false,
                 UserId = userId,
                 ReferenceId = reservationId,
-                QueryParams = isRecurring,
+                QueryParams = queryParams,
                 ReferenceTypeId = referenceTypeId
             };
 

@@ -21,11 +21,11 @@ namespace ZenraLix.Scheduler.Wrapper
         {
             try
             {
-                repository.CreateTriggerExecutionHistory(InstantiateTrigger(context, "Started", null));
+                repository.CreateTriggerExecutionHistory(InstantiateTriggerHistory(context, "Started", null));
             }
             catch( Exception ex)
             {
-                repository.CreateTriggerExecutionHistory( InstantiateTrigger(context, "Error", ex ));
+                repository.CreateTriggerExecutionHistory( InstantiateTriggerHistory(context, "Error", ex ));
             }        
         }
 
@@ -33,11 +33,11 @@ namespace ZenraLix.Scheduler.Wrapper
         {
             if (jobException != null)
             {
-                repository.CreateTriggerExecutionHistory(InstantiateTrigger(context, ActionStatus.Error.ToString(), jobException));
+                repository.CreateTriggerExecutionHistory(InstantiateTriggerHistory(context, ActionStatus.Error.ToString(), jobException));
             }
             else
             {                
-                repository.CreateTriggerExecutionHistory(InstantiateTrigger(context, ActionStatus.Completed.ToString(), null));
+                repository.CreateTriggerExecutionHistory(InstantiateTriggerHistory(context, ActionStatus.Completed.ToString(), null));
             }
             
         }
@@ -47,7 +47,7 @@ namespace ZenraLix.Scheduler.Wrapper
             get { return ConfigurationManager.AppSettings["MasterJobName"]; }
         }
 
-        private TriggerExecutionHistory InstantiateTrigger(IJobExecutionContext context, string status, Exception ex)
+        private TriggerExecutionHistory InstantiateTriggerHistory(IJobExecutionContext context, string status, Exception ex)
         {
             var history = new TriggerExecutionHistory();
 

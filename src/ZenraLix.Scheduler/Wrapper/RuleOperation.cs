@@ -37,7 +37,7 @@ namespace ZenraLix.Scheduler.Wrapper
 
         public int CreateScheduleTemplate(bool commitLater, int ruleType, int clientId, int propertyId, int documentId, IntervalType intervalType, IntervalOperator operation, bool isRecurring, int userId, int interval = 0, int? hour = null, int? min = null, int? sec = null, string dayOfWeek = null, string dayOfMonth = null, int isActive = 0, string decisionCriteria = null)
         {
-            var sechedule = new ScheduleTemplate
+            var schedule = new ScheduleTemplate
             {
                 ClientId = clientId,
                 PropertyId = propertyId,
@@ -56,11 +56,11 @@ namespace ZenraLix.Scheduler.Wrapper
                 DocumentId = documentId
             };
 
-            sechedule.QueryParams = new StringKeyValueCollection();
+            schedule.QueryParams = new StringKeyValueCollection();
 
-            sechedule.QueryParams.Add("RuleType", ruleType );
+            schedule.QueryParams.Add("RuleType", ruleType );
 
-            return repository.CreateScheduleTemplate(sechedule, commitLater);
+            return repository.CreateScheduleTemplate(schedule, commitLater);
         }
 
         public void UpdateScheduleTemplate(int ruleId, int clientId, int propertyId, int scheduleId, IntervalType intervalType, IntervalOperator operation, bool isRecurring, int userId, int interval = 0, int? hour = null, int? min = null, int? sec = null, int? dayOfMonthId = null, int? dayOfWeekId = null, string dayOfWeek = null, string dayOfMonth = null, int isActive = 0, string decisionCriteria = null)
