@@ -904,21 +904,21 @@ namespace ZenraLix.Scheduler.Repository
 			result.ScheduleId = reader["ScheduleId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["ScheduleId"]);
 			result.ClientId = reader["ClientId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["ClientId"]);
 		    result.PropertyId = reader["PropertyId"] == DBNull.Value ? 0 : Convert.ToInt32(reader["PropertyId"]);
-			result.IntervalType = (IntervalType)(reader["IntervalType"] == DBNull.Value ? 0 : Convert.ToInt32(reader["IntervalType"]));
+			result.IntervalType = (IntervalType)(reader["IntervalType"] == DBNull.Value ? (int)IntervalType.None : Convert.ToInt32(reader["IntervalType"]));
 			result.IntervalOperator = (IntervalOperator) (
                 reader["IntervalOperation"] == DBNull.Value
-				? 4
+				? (int)IntervalOperator.None
 				: Convert.ToInt32(reader["IntervalOperation"]));
 			result.Interval = reader["Interval"] == DBNull.Value ? 0 : Convert.ToInt32(reader["Interval"]);
-			result.Hour = reader["Hours"] == DBNull.Value ? (int?)null : (int?)reader["Hours"];
-			result.Minute = reader["Minutes"] == DBNull.Value ? (int?)null : (int?)reader["Minutes"];
-			result.Second = reader["Seconds"] == DBNull.Value ? (int?)null : (int?)reader["Seconds"];
+			result.Hour = reader["Hours"] == DBNull.Value ? null : (int?)reader["Hours"];
+			result.Minute = reader["Minutes"] == DBNull.Value ? null : (int?)reader["Minutes"];
+			result.Second = reader["Seconds"] == DBNull.Value ? null : (int?)reader["Seconds"];
 			result.IsRecurring = reader["IsRecurring"] != DBNull.Value && Convert.ToBoolean(reader["IsRecurring"]);
 			result.Active = (reader["Active"] == DBNull.Value ? 0 : Convert.ToInt32(reader["Active"]));
 			result.DecisionCriteria = reader["DecisionCriteria"] == DBNull.Value ? null : reader["DecisionCriteria"].ToString();
 
 			result.DayOfWeek = new ScheduleDayOfWeek();
-			result.DayOfWeek.DayOfWeekId = reader["DayOfWeekId"] == DBNull.Value ? (int?) null : (int?) reader["DayOfWeekId"];
+			result.DayOfWeek.DayOfWeekId = reader["DayOfWeekId"] == DBNull.Value ? null : (int?) reader["DayOfWeekId"];
 			result.DayOfWeek.OnMonday = reader["DayMonday"] != DBNull.Value && Convert.ToBoolean(reader["DayMonday"]);
 			result.DayOfWeek.OnTuesday = reader["DayTuesday"] != DBNull.Value && Convert.ToBoolean(reader["DayTuesday"]);
 			result.DayOfWeek.OnWednesday = reader["DayWednesday"] != DBNull.Value && Convert.ToBoolean(reader["DayWednesday"]);
